@@ -74,7 +74,8 @@ namespace ZwStart
             {
                 PrepareEnvironments();
                 PrepareUserData();
-                if (!Cad.ProfileNames.Contains(Profile))
+                // Registry key names are case-insensitive.
+                if (!Cad.ProfileNames.Contains(Profile, StringComparer.OrdinalIgnoreCase))
                 {
                     AddProfileFromTemplate();
                 }

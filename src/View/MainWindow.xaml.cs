@@ -17,6 +17,8 @@ namespace ZwStart.View
             // DataContext comes from XAML, so Vm is null until InitializeComponent has run.
             InitializeComponent();
             Vm.DialogServices = this;
+            // Ends the launcher at once, so no window shows after the CAD has started.
+            Vm.Exit = () => Environment.Exit(0);
             if (Vm.Cads.Length == 0)
             {
                 // With no installed CAD the window shows the error and then closes.
