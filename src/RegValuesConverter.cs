@@ -15,14 +15,14 @@ namespace ZwStart
     {
         public string RegPath { get; set; }
         [System.ComponentModel.DefaultValue("")]
-        public string ValueName { get; set; }
+        public string ValueName { get; set; } = "";
         public Object Value { get; set; }
 
         [System.ComponentModel.DefaultValue(RegMode.Override)]
         public RegMode Mode { get; set; }
 
         [System.ComponentModel.DefaultValue("string")]
-        public String ValueType { get; set; }
+        public String ValueType { get; set; } = "string";
 
         public enum RegMode
         {

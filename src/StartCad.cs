@@ -239,6 +239,7 @@ namespace ZwStart
             // Waits for reg.exe so the profile key exists before StartFromProfile writes into it.
             var p = Process.Start("reg.exe", $"import \"{tmpFile}\"");
             p?.WaitForExit();
+            File.Delete(tmpFile);
         }
 
         /// <summary>

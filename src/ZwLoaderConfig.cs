@@ -31,11 +31,11 @@ namespace ZwStart
         public List<RegSetting> RegValues { get; set; }
 
         /// <summary>
-        /// Every condition must hold, so a config with an empty Conditions array matches any CAD.
+        /// Every condition must hold, so a config with no or an empty Conditions matches any CAD.
         /// </summary>
         public bool Valid(ICad cad)
         {
-            return Conditions.All(c => c.Valid(cad));
+            return Conditions == null || Conditions.All(c => c.Valid(cad));
         }
     }
 }

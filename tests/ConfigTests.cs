@@ -13,7 +13,8 @@ namespace ZwStart.Tests
         {
             var config = JsonConvert.DeserializeObject<List<ZwLoaderConfig>>(@"[{ ""RegValues"": [
                 { ""General\\Sub@Name"": ""v"" },
-                { ""RegPath"": ""General"", ""ValueName"": ""Flags"", ""Value"": 6, ""Mode"": ""And"", ""ValueType"": ""int"" } ] }]").Single();
+                { ""RegPath"": ""General"", ""ValueName"": ""Flags"", ""Value"": 6, ""Mode"": ""And"", ""ValueType"": ""int"" },
+                { ""RegPath"": ""General"", ""Value"": ""w"", ""Mode"": ""Append"" } ] }]").Single();
 
             var s = config.RegValues[0];
             var f = config.RegValues[1];
@@ -21,6 +22,9 @@ namespace ZwStart.Tests
                 (s.RegPath, s.ValueName, s.Value, s.Mode, s.ValueType));
             Assert.Equal(("General", "Flags", (object)6L, RegSetting.RegMode.And, "int"),
                 (f.RegPath, f.ValueName, f.Value, f.Mode, f.ValueType));
+            // The full form without ValueName and ValueType gets their declared defaults.
+            var d = config.RegValues[2];
+            Assert.Equal(("", "string"), (d.ValueName, d.ValueType));
         }
 
         [Fact]
@@ -34,6 +38,8 @@ namespace ZwStart.Tests
             Assert.False(Fits(@"{ ""year"": ""2023 2025"" }"));
             Assert.False(Fits(@"{ ""platform"": ""Win32"" }"));
             Assert.False(Fits(@"{ ""edition"": ""pro"" }"));
+            // An entry without Conditions fits any CAD.
+            Assert.True(JsonConvert.DeserializeObject<ZwLoaderConfig>("{ }").Valid(cad));
         }
     }
 }

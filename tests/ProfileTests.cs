@@ -104,6 +104,13 @@ namespace ZwStart.Tests
             Assert.Equal(Encoding.UTF8, Detect(0xEF, 0xBB, 0xBF, 0x41));
             Assert.Equal(Encoding.Default, Detect(0x41, 0x42));
             File.Delete(file);
+
+            // From a stream: marks before any first character, and a text that ends inside a
+            // UTF-8 sequence ("Le café" in a single-byte code page).
+            Encoding DetectInStream(params byte[] bytes) => TxtFileEncoder.GetEncoding(new MemoryStream(bytes));
+            Assert.Equal(Encoding.Unicode, DetectInStream(0xFF, 0xFE, 0x2D, 0x4E));
+            Assert.Equal(Encoding.BigEndianUnicode, DetectInStream(0xFE, 0xFF, 0x4E, 0x2D));
+            Assert.Equal(Encoding.Default, DetectInStream(0x4C, 0x65, 0x20, 0x63, 0x61, 0x66, 0xE9));
         }
     }
 }

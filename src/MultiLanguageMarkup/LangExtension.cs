@@ -110,7 +110,7 @@ namespace MultiLanguageMarkup
                 // This may happen when an element is only removed from the UIElementCollection for
                 // a while, and is going to be added back by the UI designer later.
                 //
-                element.Unloaded += Element_Unloaded;
+                element.Unloaded -= Element_Unloaded;
                 // Drops every entry for this element, so later updates no longer touch it.
                 _Targets.RemoveAll(x => x.Item1 == element);
             }

@@ -27,7 +27,5 @@ namespace ZwStart.Properties {
         internal static string 确定 => ResourceManager.GetString("确定");
 
         internal static string 配置文件未找到 => ResourceManager.GetString("配置文件未找到");
-
-        internal static string 非预期的byte格式 => ResourceManager.GetString("非预期的byte格式");
     }
 }
