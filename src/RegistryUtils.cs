@@ -8,18 +8,18 @@ namespace ZwStart
     public static class RegistryUtils
     {
         /// <summary>
-        /// Returns the key paths exactly deepth levels below parentKey, joined with '\', for
+        /// Returns the key paths exactly depth levels below parentKey, joined with '\', for
         /// example "A\B" for depth 2. Depth below 1 gives an empty array. Subkeys that cannot be
         /// opened, and branches that are too shallow, add nothing.
         /// </summary>
-        public static string[] GetSubKeys(this RegistryKey parentKey, int deepth = 1)
+        public static string[] GetSubKeys(this RegistryKey parentKey, int depth = 1)
         {
-            if (deepth < 1)
+            if (depth < 1)
             {
                 return new string[0];
             }
 
-            if (deepth == 1)
+            if (depth == 1)
             {
                 return parentKey.GetSubKeyNames();
             }
@@ -35,7 +35,7 @@ namespace ZwStart
                     {
                         continue;
                     }
-                    var leftSubKeys = GetSubKeys(curKey, deepth - 1);
+                    var leftSubKeys = GetSubKeys(curKey, depth - 1);
                     result.AddRange(leftSubKeys.Select(k => curKeyName + '\\' + k));
                 }
             }

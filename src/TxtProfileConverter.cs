@@ -18,7 +18,7 @@ namespace ZwStart
     /// </summary>
     public class Condition: ICondition
     {
-        public readonly char[] _speators = new char[] { ' ', ',', ';', '|' };
+        public readonly char[] _separators = new char[] { ' ', ',', ';', '|' };
 
         public string Key { get; set; }
         public string Value { get; set; }
@@ -55,7 +55,7 @@ namespace ZwStart
 
         bool ValidValue(string prodValue, string condValue)
         {
-            return condValue.Split(_speators).Contains(prodValue, StringComparer.OrdinalIgnoreCase);
+            return condValue.Split(_separators).Contains(prodValue, StringComparer.OrdinalIgnoreCase);
         }
     }
 
