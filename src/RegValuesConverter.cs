@@ -69,14 +69,14 @@ namespace ZwStart
 
                 // An empty object makes First throw, so it also ends up in the catch block.
                 KeyValuePair<string, string> key = dict.First();
-                string key1 = key.Key;
+                string keyName = key.Key;
                 // Only the last '@' splits the key, so the path itself may contain '@'.
-                int d = key1.LastIndexOf('@');
-                if (d < 0)
+                int at = keyName.LastIndexOf('@');
+                if (at < 0)
                 {
                     return new RegSetting
                     {
-                        RegPath = key1,
+                        RegPath = keyName,
                         ValueName = "",
                         Value = key.Value,
                         Mode = RegSetting.RegMode.Override,
@@ -87,8 +87,8 @@ namespace ZwStart
                 {
                     return new RegSetting
                     {
-                        RegPath = key1.Substring(0, d),
-                        ValueName = key1.Substring(d + 1),
+                        RegPath = keyName.Substring(0, at),
+                        ValueName = keyName.Substring(at + 1),
                         Value = key.Value,
                         Mode = RegSetting.RegMode.Override,
                         ValueType = "string"

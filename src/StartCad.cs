@@ -130,8 +130,8 @@ namespace ZwStart
                     // Replaces the five-character "zwcad" prefix with the product name. For
                     // example "zwcad2020.cfg" with Product "abc" becomes "abc2020.cfg". The name
                     // match is case-sensitive, and existing targets are never overwritten.
-                    string nName = Cad.Product + name.Substring(5);
-                    string fullName = Path.Combine(dirInfo.FullName, nName);
+                    string newName = Cad.Product + name.Substring(5);
+                    string fullName = Path.Combine(dirInfo.FullName, newName);
                     if (!File.Exists(fullName))
                     {
                         CopyFile(fi.FullName, fullName);
@@ -185,17 +185,17 @@ namespace ZwStart
                             if (setting.Mode == RegSetting.RegMode.Append
                                 && key.GetValueNames().Contains(setting.ValueName))
                             { // append mode
-                                var a = s.Split(';');
+                                var newParts = s.Split(';');
                                 var oString = key.GetValue(setting.ValueName).ToString();
-                                var al = oString.Split(';').ToList();
-                                foreach (var str in a)
+                                var parts = oString.Split(';').ToList();
+                                foreach (var str in newParts)
                                 {
-                                    if (!al.Contains(str))
+                                    if (!parts.Contains(str))
                                     {
-                                        al.Add(str);
+                                        parts.Add(str);
                                     }
                                 }
-                                s = string.Join(";", al);
+                                s = string.Join(";", parts);
                             }
 
                             key.SetValue(setting.ValueName, s);
