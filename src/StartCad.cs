@@ -305,16 +305,13 @@ namespace ZwStart
             string fileKey = "tmpProfile";
             string extKey = ".reg";
             int n = 0;
-            string file;
             string filepath;
             do
             {
-                file = $"{fileKey}{++n}{extKey}";
-                filepath = Path.Combine(tempPath, file);
-                file = filepath;
+                filepath = Path.Combine(tempPath, $"{fileKey}{++n}{extKey}");
             } while (File.Exists(filepath));
 
-            return file;
+            return filepath;
         }
     }
 }
